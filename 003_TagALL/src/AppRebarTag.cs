@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.UI.Events;
+
+namespace RENTERA
+{
+    class AppRebarTag : IExternalApplication
+    {
+        public Result OnStartup(UIControlledApplication a)
+        {
+
+            RibbonPanel panel = ribbonPanel(a);
+            string thisAssemblyPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
+            PushButton pb = panel.AddItem(new PushButtonData("Button4", "TagChecker", thisAssemblyPath,
+                "RENTERA.InvokeRebarTag")) as PushButton;
+            pb.ToolTip = "Check if all rebars in active view have a Tag";
+            ContextualHelp ch = new ContextualHelp(ContextualHelpType.Url, "https://help.example/#TagChecker");
+            pb.SetContextualHelp(ch);
+            string assemblyLocation = System.Reflection.Assembly.GetExecutingAssembly().Location;
+            string assemblyFolder = System.IO.Path.GetDirectoryName(assemblyLocation);
+            String path = assemblyFolder + "\\Resources" + "\\RebarTag.png";
+            Uri uriImage = new Uri(path);
+            System.Windows.Media.Imaging.BitmapImage largeImage = new System.Windows.Media.Imaging.BitmapImage(uriImage);
+            pb.LargeImage = largeImage;
+
+            a.ApplicationClosing += new EventHandler<ApplicationClosingEventArgs>(a_ApplicationClosing);
+
+            return Result.Succeeded;
+
+        }
+
+        private void a_Idling(object sender, IdlingEventArgs e) { }
+
+        private void a_ApplicationClosing(object sender, ApplicationClosingEventArgs e)
+        {
+        }
+
+        public RibbonPanel ribbonPanel(UIControlledApplication a)
+        {
+            string tab = "RENTERA";
+            RibbonPanel ribbonPanel = null;
+            try
+            {
+                a.CreateRibbonTab(tab);
+            }
+            catch { };
+            try
+            {
+                RibbonPanel curPanel = a.CreateRibbonPanel(tab, "Rebar Annotation");
+            }
+            catch { };
+            List<RibbonPanel> Panels = a.GetRibbonPanels(tab);
+            foreach (RibbonPanel p in Panels)
+            {
+                if (p.Name == "Rebar Annotation")
+                {
+                    ribbonPanel = p;
+                }
+            }
+            return ribbonPanel;
+        }
+
+        public Result OnShutdown(UIControlledApplication a)
+        {
+            return Result.Succeeded;
+        }
+    }
+    [Transaction(TransactionMode.Manual)]
+    public class InvokeRebarTag : IExternalCommand
+    {
+        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            string thisAssemblyPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
+            string assemblyFolder = System.IO.Path.GetDirectoryName(thisAssemblyPath);
+            String path = assemblyFolder + "\\Resources" + "\\RebarTag.dll";
+            String external_app_path = System.Reflection.Assembly.GetExecutingAssembly().Location;
+            String main_class = "ThisApplication";
+
+            var raw = System.IO.File.ReadAllBytes(path);
+            System.Reflection.Assembly assemb = System.Reflection.Assembly.Load(raw);
+            var types = GetTypesSafely(assemb);
+
+            foreach (var type in types)
+            {
+                if (type.IsClass)
+                {
+                    if (type.Name.ToLower() == main_class.ToLower())
+                    {
+                        object o = Activator.CreateInstance(type);
+                        object[] parameters = new object[] { commandData, external_app_path, elements };
+                        object test1 = null;
+                        test1 = type.InvokeMember("Execute",
+                                    System.Reflection.BindingFlags.InvokeMethod, null,
+                                    o,
+                                    parameters);
+                        break;
+                    }
+                }
+            }
+            return Result.Succeeded;
+        }
+        static IEnumerable<Type> GetTypesSafely(System.Reflection.Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (System.Reflection.ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(x => x != null);
+            }
+        }
+    }
+}

@@ -1,0 +1,328 @@
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Reflection;
+using System.Collections;
+using Autodesk.Revit;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.Exceptions;
+using Autodesk.Revit.UI.Selection;
+using Autodesk.Revit.UI.Macros;
+
+namespace myModule
+{
+    [Transaction(TransactionMode.Manual)]
+    public sealed class ThisApplication : ApplicationEntryPoint, IExternalCommand
+    {
+        public static string LogName = "xx";
+        public static string FilterParameterPublic = "SOFiSTiK_Assignment";
+
+        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            dll(commandData.Application.ActiveUIDocument);
+            return Result.Succeeded;
+        }
+
+        #region Revit Macros generated code
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
+        private void OnStartup()
+        {
+        }
+
+        /// <summary>
+        /// Raised on start-up.
+        /// </summary>
+        public event System.EventHandler Startup;
+
+        /// <summary>
+        /// Raises the shut-down event.
+        /// </summary>
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
+        protected override void OnShutdown()
+        {
+            if (Shutdown != null) Shutdown(this, EventArgs.Empty);
+            base.OnShutdown();
+        }
+
+        /// <summary>
+        /// Raised on shut-down.
+        /// </summary>
+        public event System.EventHandler Shutdown;
+
+        /// <summary>
+        /// Perform generated initialization.
+        /// </summary>
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
+        protected override void FinishInitialization()
+        {
+            base.FinishInitialization();
+            OnStartup();
+            InternalStartup();
+            if (this.Startup != null) Startup(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Internal access to prime application cookie.
+        /// </summary>
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
+        protected override string PrimaryCookie
+        {
+            get { return "ThisApplication"; }
+        }
+
+        /// <summary>
+        /// Start-up logic.
+        /// </summary>
+        private void Module_Startup(object sender, EventArgs e) 
+        {
+        }
+
+        /// <summary>
+        /// Shut-down logic.
+        /// </summary>
+        private void Module_Shutdown(object sender, EventArgs e) 
+        {
+        }
+
+        /// <summary>
+        /// Hook up logic.
+        /// </summary>
+        private void InternalStartup()
+        {
+            this.Startup += new System.EventHandler(Module_Startup);
+            this.Shutdown += new System.EventHandler(Module_Shutdown);
+        }
+        #endregion
+
+        public void dll(UIDocument uidoc)
+        {
+            Document doc1 = uidoc.Document;
+            View view1 = doc1.ActiveView;
+            Autodesk.Revit.ApplicationServices.Application app = doc1.Application;
+            string userNameStr = app.Username;
+            LogName = userNameStr;
+
+            if (!DLL .Verify.TestLicense())
+            {
+                return;
+            }
+
+            if (DLL.Form1.Cancel == true) { return; }
+
+            ElementCategoryFilter FilterRebar = new ElementCategoryFilter(BuiltInCategory.OST_Rebar);
+            List<Element> rebars = new FilteredElementCollector(doc1, doc1.ActiveView.Id).WherePasses(FilterRebar).ToElements() as List<Element>;
+
+            ElementCategoryFilter FilterRebarTag = new ElementCategoryFilter(BuiltInCategory.OST_RebarTags);
+            List<Element> rebarTags = new FilteredElementCollector(doc1, doc1.ActiveView.Id).WherePasses(FilterRebarTag).ToElements() as List<Element>;
+
+            List<Element> usableRebars = new List<Element>();
+            List<ElementId> usableRebarIds = new List<ElementId>();
+            List<ElementId> NonUsableRebarIds = new List<ElementId>();
+            String filterParameter = "none";
+            string pathAll = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\" + "SetupRENTERA.txt";
+
+            String path = (new Uri(Assembly.GetExecutingAssembly().CodeBase)).LocalPath;
+            string pathFolderInstalled = System.IO.Path.GetDirectoryName(path) + @"\Resources\" + "SetupRENTERA.txt";
+            string pathFolderFirst = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+
+            if (pathFolderInstalled.Contains(pathFolderFirst))
+            {
+                filterParameter = pathAll;
+            }
+            else
+            {
+                filterParameter = pathFolderInstalled;
+            }
+
+            List<string> AllSubdirectoriesString = new List<string>();
+
+            try
+            {
+                AllSubdirectoriesString = File.ReadAllLines(filterParameter).ToList();          
+
+                FilterParameterPublic = AllSubdirectoriesString[3];
+                if (FilterParameterPublic == @"Please Select parameter !!!")
+                {
+                    System.Windows.Forms.MessageBox.Show("First you need to set the FILTER RULE PARAMETER in SETTINGS!!! (Partition or SOFiSTiK_Assignment or enter some reinforcement parameter)");
+                    return;
+                }
+                   
+            }
+            catch
+            {
+                System.Windows.Forms.MessageBox.Show("First you need to set the FILTER RULE PARAMETER in SETTINGS!!! (Partition or SOFiSTiK_Assignment or enter some reinforcement parameter)");
+                return;
+            }
+
+
+
+            string filterParameterPub = FilterParameterPublic;
+
+            string SheetNumber = view1.LookupParameter("Sheet Number").AsString();
+
+            if (SheetNumber == "---")
+            {
+                foreach (Element rebo in rebars)
+                {
+                    if (doc1.ActiveView.GetElementOverrides(rebo.Id).Halftone == false) 
+                    {
+                        usableRebars.Add(rebo);
+                        usableRebarIds.Add(rebo.Id); 
+                    }
+                    else
+                    {
+                        NonUsableRebarIds.Add(rebo.Id);
+                    }
+                }
+                    
+            }
+            else
+            {
+                foreach (Element rebo in rebars)
+                    {
+                    if (doc1.ActiveView.GetElementOverrides(rebo.Id).Halftone == false)
+                    {
+                        try
+                        {
+                            if (rebo.LookupParameter(filterParameterPub).AsString() == SheetNumber)
+                            {
+                                usableRebars.Add(rebo);
+                                usableRebarIds.Add(rebo.Id);
+
+                            }
+                            else
+                            {
+                                NonUsableRebarIds.Add(rebo.Id);
+                            }
+                        }
+                        catch
+                        {
+                            usableRebars.Add(rebo);
+                            usableRebarIds.Add(rebo.Id);
+                        }
+                    }
+                    else
+                    {
+                        NonUsableRebarIds.Add(rebo.Id);
+                    }
+
+                }
+                           
+            }
+               
+            List<ElementId> rebarIDS = new List<ElementId>();
+
+            foreach (Element tag in rebarTags)
+            {
+                IndependentTag Itag = tag as IndependentTag;
+
+                if (Convert.ToInt32(doc1.Application.VersionNumber) > 2022)
+                {
+                    ElementId tagTestet = GetTaggedLocalElementId(Itag);
+
+                    Element getTage = doc1.GetElement(tagTestet);
+                    
+                    if(getTage.GetType().ToString() == "Autodesk.Revit.DB.Dimension")
+                    {
+                        Autodesk.Revit.DB.Dimension Callout = (Autodesk.Revit.DB.Dimension)getTage;                       
+                        foreach(Reference current in Callout.References)
+                        {
+                            rebarIDS.Add(current.ElementId);
+                        }
+                    }
+                    else
+                    {
+                        rebarIDS.Add(tagTestet);
+                    }
+                    
+                }
+                else
+                {
+
+                    ElementId tagTestet = GetTaggedLocalElementId_2022(Itag);
+
+                    Element getTage = doc1.GetElement(tagTestet);
+
+                    if (getTage.GetType().ToString() == "Autodesk.Revit.DB.Dimension")
+                    {
+                        Autodesk.Revit.DB.Dimension Callout = (Autodesk.Revit.DB.Dimension)getTage;
+                        foreach (Reference current in Callout.References)
+                        {
+                            rebarIDS.Add(current.ElementId);
+                        }
+                    }
+                    else
+                    {
+                        rebarIDS.Add(tagTestet);
+                    }
+                }
+
+            }
+
+            List<ElementId> rebarIDS1 = rebarIDS.Distinct().ToList();
+
+            List<ElementId> untagedRebarIDS = usableRebarIds.Except(rebarIDS1).ToList();
+
+            List<Element> untageRebar = new List<Element>(); 
+            foreach (ElementId idElement in untagedRebarIDS)
+            {
+                untageRebar.Add(doc1.GetElement(idElement));
+            }
+               if (untageRebar.Count() == 0)
+            {
+                using (Transaction t = new Transaction(doc1))
+                {
+                    t.Start("task dialog1");
+
+                    if (view1.GetType().ToString() == "Autodesk.Revit.DB.ViewPlan" || view1.GetType().ToString() == "Autodesk.Revit.DB.ViewSection")
+                    {
+                        TaskDialog.Show("Rebars Tag Checker:", "All rebars are tagged");
+                    }
+                    else
+                    {
+                        TaskDialog.Show("Rebars Tag Checker:", "Go to ViewPlan or ViewSection");
+                    }
+
+
+                    t.Commit();
+                }
+
+            }
+            else
+            {
+                using (Transaction t = new Transaction(doc1))
+                {
+                    t.Start("temp hidde");
+                    view1.HideElementsTemporary(rebarIDS1);
+                    view1.HideElementsTemporary(NonUsableRebarIds);
+                    t.Commit();
+                }
+            }
+
+        }
+
+
+         internal static ElementId GetTaggedLocalElementId(IndependentTag Itag)
+        {
+            ICollection<Element> getsss =Itag.GetTaggedLocalElements();
+            Element firstTaggedElement = getsss.First();
+            ElementId eleId = firstTaggedElement.Id;
+            return eleId;
+        }
+
+        internal static ElementId GetTaggedLocalElementId_2022(IndependentTag Itag)
+        {
+            return Itag.TaggedLocalElementId;
+        }
+    }
+}

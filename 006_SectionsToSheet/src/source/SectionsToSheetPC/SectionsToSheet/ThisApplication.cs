@@ -1,0 +1,191 @@
+#region Namespaces
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.DB;
+#endregion
+
+// ReSharper disable CheckNamespace
+namespace myModule
+// ReSharper restore CheckNamespace
+{
+    [Autodesk.Revit.Attributes.Transaction(Autodesk.Revit.Attributes.TransactionMode.Manual)]
+    public sealed class ThisApplication : Autodesk.Revit.UI.Macros.ApplicationEntryPoint, Autodesk.Revit.UI.IExternalCommand
+    {
+        public static string LogName = "xx";
+        public static string SHN;
+        public static string VVN;
+        public Autodesk.Revit.UI.Result Execute(Autodesk.Revit.UI.ExternalCommandData commandData, ref String message, Autodesk.Revit.DB.ElementSet elements)
+        {
+            dll(commandData.Application.ActiveUIDocument);
+
+            return Autodesk.Revit.UI.Result.Succeeded;
+        }
+
+        #region Revit Macros generated code
+        private void Module_Startup(object sender, EventArgs e)
+        {
+
+        }
+
+        private void Module_Shutdown(object sender, EventArgs e)
+        {
+        }
+
+        private void InternalStartup()
+        {
+            this.Startup += new System.EventHandler(Module_Startup);
+            this.Shutdown += new System.EventHandler(Module_Shutdown);
+        }
+        #endregion
+
+        public void dll(Autodesk.Revit.UI.UIDocument uidoc)
+
+        {
+            Document doc = uidoc.Document;
+            Autodesk.Revit.DB.View v = doc.ActiveView;
+            XYZ vd = v.ViewDirection;
+            Autodesk.Revit.ApplicationServices.Application app = doc.Application;
+            String logname = app.LoginUserId;
+            LogName = app.Username;
+
+            if (DLL.Verify.TestLicense() == false) { return; }
+
+            if (DLL.Form1.Cancel) { return; }
+
+
+            ElementCategoryFilter VIFilter1 = new ElementCategoryFilter(BuiltInCategory.OST_Viewports);
+            var VI = new FilteredElementCollector(doc, doc.ActiveView.Id).
+                WherePasses(VIFilter1).ToElements() as List<Element>;
+            ElementCategoryFilter VIFilter = new ElementCategoryFilter(BuiltInCategory.OST_Sheets);
+            var VI1 = new FilteredElementCollector(doc).
+            WherePasses(VIFilter).ToElements() as List<Element>;
+            ElementCategoryFilter VPSfilter = new ElementCategoryFilter(BuiltInCategory.OST_ProjectInformation);
+            var VI2 = new FilteredElementCollector(doc).
+            WherePasses(VPSfilter).ToElements() as List<Element>;
+
+
+
+            SHN = v.LookupParameter("Sheet Number").AsString();
+
+            System.String dwgsheetnumber = v.LookupParameter("Sheet Number").AsString();
+            if (dwgsheetnumber.Contains(".0"))
+            {
+                dwgsheetnumber = v.LookupParameter("Sheet Number").AsString().Split(new char[] { '0' })[1];
+            }
+            else if (dwgsheetnumber.Contains("."))
+            {
+                dwgsheetnumber = v.LookupParameter("Sheet Number").AsString().Split(new char[] { '.' })[1];
+            }
+            else
+            {
+                dwgsheetnumber = dwgsheetnumber;
+            }
+
+
+            try
+            {
+                if (v.LookupParameter("Sheet Name").AsString().Contains("tvaru"))
+                {
+                    VVN = "VT" + dwgsheetnumber;
+                }
+                else if (v.LookupParameter("Sheet Name").AsString().Contains("výstuže"))
+                {
+                    VVN = "VV" + dwgsheetnumber;
+                }
+                else
+                {
+                    VVN = "";
+                }
+            }
+            catch
+            {
+                VVN = "";
+            }
+
+            DLL.Form2 f2 = new DLL.Form2();
+            f2.ShowDialog();
+            if (DLL.Form2.Cancel) { return; }
+            String c = DLL.Form2.SheetForm2;
+            String w = DLL.Form2.ViewForm2;
+            ElementId viD = null;
+            foreach (Element v1 in VI2)
+            {
+                if (v1.LookupParameter("Sheet Number").AsString() == c)
+                {
+                    viD = v1.Id;
+                }
+            }
+
+            try
+            {
+                int i = 5;
+                foreach (Element v2 in VI1)
+                {
+
+                    if (v2.Name.ToString().Contains(w) && v2.LookupParameter("Sheet Number").AsString() == "---")
+                    {
+                        i--;
+                        XYZ p = new XYZ(i, -2, 0);
+                        using (Transaction transNew = new Transaction(doc))
+                        {
+                            transNew.Start("Show Middle");
+                            Viewport.Create(doc, viD, v2.Id,
+                                p);
+                            transNew.Commit();
+                        }
+                    }
+                }
+            }
+            catch { }
+
+    }
+
+        #region Revit Macro generated code
+        public event System.EventHandler Startup;
+        public event System.EventHandler Shutdown;
+
+        [System.Diagnostics.DebuggerNonUserCode]
+        [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+        private void OnStartup()
+        {
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode]
+        [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+        protected override void FinishInitialization()
+        {
+            base.FinishInitialization();
+            this.OnStartup();
+            this.InternalStartup();
+            if (this.Startup != null)
+            {
+                this.Startup(this, EventArgs.Empty);
+            }
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode]
+        [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+        protected override void OnShutdown()
+        {
+            if (this.Shutdown != null)
+            {
+                this.Shutdown(this, EventArgs.Empty);
+            }
+            base.OnShutdown();
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode]
+        [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+        protected override string PrimaryCookie
+        {
+            get
+            {
+                return "ThisApplication";
+            }
+        }
+        #endregion
+    }
+}
