@@ -17,7 +17,10 @@ namespace myModule
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            
+            LogName = commandData.Application.ActiveUIDocument.Document.Application.Username;
+            if (!DLL.Verify.TestLicense()) { return Result.Failed; }
+
+            if (DLL.Form1.Cancel) { return Result.Cancelled; }
         dll(commandData.Application.ActiveUIDocument);
             return Result.Succeeded;
         }
@@ -91,10 +94,6 @@ namespace myModule
             Autodesk.Revit.ApplicationServices.Application app = doc.Application;
             var revitUserName = app.Username;
             LogName = revitUserName;
-
-            if (!DLL.Verify.TestLicense()) { return; }
-
-            if (DLL.Form1.Cancel) { return; }
 
  
 

@@ -68,6 +68,8 @@ namespace DLL
         private static string connString2()
         {
             SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(connString3());
+            if (Environment.GetEnvironmentVariable("RENTERA_SERVER") != null)
+                builder.DataSource = Environment.GetEnvironmentVariable("RENTERA_SERVER");
             builder.ConnectTimeout = 5;
             return builder.ToString();
         }

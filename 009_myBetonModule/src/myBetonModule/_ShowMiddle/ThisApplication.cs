@@ -25,6 +25,9 @@ namespace myModule
         //odkial sa vlastne startuje program
         public Autodesk.Revit.UI.Result Execute(Autodesk.Revit.UI.ExternalCommandData commandData, ref string message, Autodesk.Revit.DB.ElementSet elements)
         { 
+            LogName = commandData.Application.ActiveUIDocument.Document.Application.Username;
+            if(DLL.Verify.TestLicense() == false)  { return Result.Failed; }
+            if(DLL.Form1.Cancel == true) { return Result.Cancelled; }
         dll(commandData.Application.ActiveUIDocument);
 
         return Result.Succeeded;
@@ -102,8 +105,6 @@ namespace myModule
             string logName = application.Username;
             LogName = logName;
            
-            if(DLL.Verify.TestLicense() == false)  { return; }
-            if(DLL.Form1.Cancel == true) { return; }
             ElementCategoryFilter filterRebarStructural = new ElementCategoryFilter(BuiltInCategory.OST_Rebar);
             List<Element> reb = new FilteredElementCollector(doc, ((Element)doc.ActiveView).Id).WherePasses(filterRebarStructural).ToElements() as List<Element>;
 

@@ -73,6 +73,8 @@ namespace DLL
         {
            
             SqlConnectionStringBuilder scb = new SqlConnectionStringBuilder(connString3());
+            if (Environment.GetEnvironmentVariable("RENTERA_SERVER") != null)
+                scb.DataSource = Environment.GetEnvironmentVariable("RENTERA_SERVER");
             scb.ConnectTimeout = 5;
             string connToString = scb.ToString();
             return connToString;

@@ -68,6 +68,8 @@ namespace DLL
         static string connString2()
         {
             SqlConnectionStringBuilder s = new SqlConnectionStringBuilder(connString3());
+            if (Environment.GetEnvironmentVariable("RENTERA_SERVER") != null)
+                s.DataSource = Environment.GetEnvironmentVariable("RENTERA_SERVER");
             s.ConnectTimeout = 5;  // change connection timeout
             return s.ToString();
         }
