@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
@@ -44,6 +46,31 @@ namespace RENTERA.Tests
             IExternalCommand c = (IExternalCommand)Activator.CreateInstance(addin.GetType(command, true));
             string message = "";
             return c.Execute(new ExternalCommandData(new UIApplication(document)), ref message, new ElementSet());
+        }
+
+        /// <summary>Answers the next dialog of that class from the test, as a person at the screen would.</summary>
+        public static void Answer(string formClass, Action<Form> answer)
+        {
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form form = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == formClass && f.Visible);
+                if (form == null) return;
+                timer.Stop();
+                answer(form);
+            };
+            timer.Start();
+        }
+
+        /// <summary>A fresh folder for SetupRENTERA.txt: under Mono the modules keep it in ApplicationData.</summary>
+        public static string SettingsFile(params string[] lines)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "rentera-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+            string file = Path.Combine(folder, "SetupRENTERA.txt");
+            if (lines.Length > 0) File.WriteAllLines(file, lines);
+            return file;
         }
 
         public static string Rebar(int id, string cls, int quantity, string extra = "", string views = "10")

@@ -21,6 +21,7 @@ namespace myModule
         public static List<string> ITEMSsingle = new List<string>();
         public static List<string> ITEMSParameterAssign = new List<string>();
         public static string LogName = "xx";
+        public static string SetupPath;
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             dll(commandData.Application.ActiveUIDocument);
@@ -117,6 +118,7 @@ namespace myModule
             {
                 txtpath = txtp2;
             }
+            SetupPath = txtpath;
             List<string> sourcess = new List<string>();
             try
             {
