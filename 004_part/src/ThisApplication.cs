@@ -25,6 +25,13 @@ namespace myModule
 
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
+            LogName = commandData.Application.ActiveUIDocument.Document.Application.Username;
+            if (!DLL .Verify.TestLicense())
+            {
+                return Result.Failed;
+            }
+
+            if (DLL.Form1.Cancel == true) { return Result.Cancelled; }
             dll(commandData.Application.ActiveUIDocument);
             return Result.Succeeded;
         }
@@ -111,13 +118,6 @@ namespace myModule
             Autodesk.Revit.ApplicationServices.Application app = doc1.Application;
             string userNameStr = app.Username;
             LogName = userNameStr;
-
-            if (!DLL .Verify.TestLicense())
-            {
-                return;
-            }
-
-            if (DLL.Form1.Cancel == true) { return; }
 
             ElementCategoryFilter FilterRebar = new ElementCategoryFilter(BuiltInCategory.OST_Rebar);
             List<Element> rebars = new FilteredElementCollector(doc1, doc1.ActiveView.Id).WherePasses(FilterRebar).ToElements() as List<Element>;

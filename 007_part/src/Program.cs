@@ -20,6 +20,11 @@ namespace myModule
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             UIDocument uidoc = commandData.Application.ActiveUIDocument;
+            LogName = uidoc.Document.Application.Username;
+            if (!DLL.Verify.TestLicense())
+                return Result.Failed;
+            if (DLL.Form1.Cancel)
+                return Result.Cancelled;
             dll(uidoc);
             return Result.Succeeded;
 
@@ -112,11 +117,6 @@ namespace myModule
             Autodesk.Revit.ApplicationServices.Application app = V.doc.Application;
             string userName = app.Username;
             LogName = userName;
-
-            if (!DLL.Verify.TestLicense())
-                return;
-            if (DLL.Form1.Cancel)
-                return;
 
             ElementCategoryFilter rebarFilter = new ElementCategoryFilter(BuiltInCategory.OST_Rebar);
             List<Element> rebarsInView = new FilteredElementCollector(V.doc, V.doc.ActiveView.Id).WherePasses(rebarFilter).ToElements() as List<Element>;

@@ -6,6 +6,8 @@ using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RENTERA.Tests
 {
     // Opens models of the stand-in's XML format, and runs RENTERA.dll from bin/ as Revit does.
@@ -71,6 +73,23 @@ namespace RENTERA.Tests
             string file = Path.Combine(folder, "SetupRENTERA.txt");
             if (lines.Length > 0) File.WriteAllLines(file, lines);
             return file;
+        }
+
+        /// <summary>What the stand-in's journal and task dialogs print while the action runs.</summary>
+        public static string Journal(Action action)
+        {
+            TextWriter console = Console.Out;
+            StringWriter journal = new StringWriter();
+            Console.SetOut(journal);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return journal.ToString();
         }
 
         public static string Rebar(int id, string cls, int quantity, string extra = "", string views = "10")
