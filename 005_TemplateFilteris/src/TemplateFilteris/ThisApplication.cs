@@ -16,6 +16,16 @@ namespace myModule
         public static string FilterParameterPublic = "SOFiSTiK_Assignment";
         public Autodesk.Revit.UI.Result Execute(Autodesk.Revit.UI.ExternalCommandData commandData, ref string message, Autodesk.Revit.DB.ElementSet elements)
         {
+            ThisApplication.LogName = commandData.Application.ActiveUIDocument.Document.Application.Username;
+            if (!DLL.Verify.TestLicense())
+            {
+                return Result.Failed;
+            }
+
+            if (DLL.Form1.Cancel == true)
+            {
+                return Result.Cancelled;
+            }
             dll(commandData.Application.ActiveUIDocument);
             return Result.Succeeded;
         }
@@ -858,16 +868,6 @@ namespace myModule
             string LicenceNameuser = app.LoginUserId;
             string myRevitName = app.Username;
             ThisApplication.LogName = myRevitName;
-
-            if (!DLL.Verify.TestLicense())
-            {
-                return;
-            }
-
-            if (DLL.Form1.Cancel == true)
-            {
-                return;
-            }
 
             string pathday = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\SetupRENTERA.txt";
 
