@@ -19,6 +19,10 @@ namespace myModule
         public static string VVN;
         public Autodesk.Revit.UI.Result Execute(Autodesk.Revit.UI.ExternalCommandData commandData, ref String message, Autodesk.Revit.DB.ElementSet elements)
         {
+            LogName = commandData.Application.ActiveUIDocument.Document.Application.Username;
+            if (DLL.Verify.TestLicense() == false) { return Autodesk.Revit.UI.Result.Failed; }
+
+            if (DLL.Form1.Cancel) { return Autodesk.Revit.UI.Result.Cancelled; }
             dll(commandData.Application.ActiveUIDocument);
 
             return Autodesk.Revit.UI.Result.Succeeded;
@@ -51,18 +55,14 @@ namespace myModule
             String logname = app.LoginUserId;
             LogName = app.Username;
 
-            if (DLL.Verify.TestLicense() == false) { return; }
-
-            if (DLL.Form1.Cancel) { return; }
-
 
             ElementCategoryFilter VIFilter1 = new ElementCategoryFilter(BuiltInCategory.OST_Viewports);
             var VI = new FilteredElementCollector(doc, doc.ActiveView.Id).
                 WherePasses(VIFilter1).ToElements() as List<Element>;
-            ElementCategoryFilter VIFilter = new ElementCategoryFilter(BuiltInCategory.OST_Sheets);
+            ElementCategoryFilter VIFilter = new ElementCategoryFilter(BuiltInCategory.OST_Views);
             var VI1 = new FilteredElementCollector(doc).
             WherePasses(VIFilter).ToElements() as List<Element>;
-            ElementCategoryFilter VPSfilter = new ElementCategoryFilter(BuiltInCategory.OST_ProjectInformation);
+            ElementCategoryFilter VPSfilter = new ElementCategoryFilter(BuiltInCategory.OST_Sheets);
             var VI2 = new FilteredElementCollector(doc).
             WherePasses(VPSfilter).ToElements() as List<Element>;
 
