@@ -1,5 +1,6 @@
 // Host example: plays Revit's part for the RENTERA add-in and no more (Revit itself is not rebuilt).
-// Usage: mono Revit.exe MODEL.xml COMMAND   (COMMAND: an IExternalCommand's full class name, e.g. RENTERA.InvokeShowMiddle)
+// Usage: mono Revit.exe MODEL.xml COMMAND   (COMMAND: an IExternalCommand's full class name, e.g. RENTERA.InvokeShowMiddle,
+// or an IExternalApplication's, e.g. RENTERA.OpeningElevation, which is started and shut down as Revit does)
 using System;
 using System.IO;
 using System.Reflection;
@@ -20,11 +21,19 @@ namespace Revit
             Document document = new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(args[0]);
             string folder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             Assembly addin = Assembly.LoadFrom(Path.Combine(folder, "RENTERA.dll"));
-            IExternalCommand command = (IExternalCommand)Activator.CreateInstance(addin.GetType(args[1], true));
+            object instance = Activator.CreateInstance(addin.GetType(args[1], true));
             string message = "";
             try
             {
-                Result result = command.Execute(new ExternalCommandData(new UIApplication(document)), ref message, new ElementSet());
+                IExternalApplication application = instance as IExternalApplication;
+                if (application != null)
+                {
+                    UIControlledApplication controlled = new UIControlledApplication(new AddInId(Guid.NewGuid()));
+                    Console.WriteLine("OnStartup: " + application.OnStartup(controlled));
+                    Console.WriteLine("OnShutdown: " + application.OnShutdown(controlled));
+                    return 0;
+                }
+                Result result = ((IExternalCommand)instance).Execute(new ExternalCommandData(new UIApplication(document)), ref message, new ElementSet());
                 Console.WriteLine("Result: " + result + (message == "" ? "" : " " + message));
                 return 0;
             }

@@ -241,7 +241,6 @@ namespace Autodesk.Revit.DB
     public static class UpdaterRegistry
     {
         internal static readonly Dictionary<Guid, IUpdater> updaters = new Dictionary<Guid, IUpdater>();
-        internal static readonly List<string> triggers = new List<string>();
 
         public static bool IsUpdaterRegistered(UpdaterId id) { return updaters.ContainsKey(id.UpdaterGuid); }
 
@@ -253,14 +252,12 @@ namespace Autodesk.Revit.DB
 
         public static void AddTrigger(UpdaterId id, ElementFilter filter, ChangeType change)
         {
-            triggers.Add(id + " " + change.Name);
             Journal.Write("updater " + id + " trigger: " + change.Name + " on " + filter.Describe(null));
         }
 
         public static void UnregisterUpdater(UpdaterId id)
         {
             updaters.Remove(id.UpdaterGuid);
-            triggers.RemoveAll(t => t.StartsWith(id.ToString()));
             Journal.Write("updater " + id + " unregistered");
         }
     }
