@@ -98,8 +98,7 @@ namespace Autodesk.Revit.DB
 
     public class ExternalDefinition : Definition
     {
-        internal ExternalDefinition(string name, string guid) { Name = name; GUID = new System.Guid(guid); }
-        public System.Guid GUID { get; private set; }
+        internal ExternalDefinition(string name) { Name = name; }
     }
 
     /// <summary>A shared parameter file of Revit's text format: tab-separated GROUP and PARAM lines.</summary>
@@ -109,7 +108,7 @@ namespace Autodesk.Revit.DB
         {
             List<string[]> rows = lines.Select(l => l.Split('\t')).ToList();
             Groups = rows.Where(r => r[0] == "GROUP").Select(g => new DefinitionGroup(g[2],
-                rows.Where(r => r[0] == "PARAM" && r[5] == g[1]).Select(r => new ExternalDefinition(r[2], r[1])))).ToList();
+                rows.Where(r => r[0] == "PARAM" && r[5] == g[1]).Select(r => new ExternalDefinition(r[2])))).ToList();
         }
 
         public List<DefinitionGroup> Groups { get; private set; }

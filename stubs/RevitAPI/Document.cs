@@ -30,7 +30,6 @@ namespace Autodesk.Revit.DB
 
         public ElementId(int id) { IntegerValue = id; }
         public ElementId(BuiltInCategory category) { IntegerValue = (int)category; }
-        public ElementId(BuiltInParameter parameter) { IntegerValue = (int)parameter; }
 
         public int IntegerValue { get; private set; }
 
@@ -73,7 +72,6 @@ namespace Autodesk.Revit.DB
         public Settings Settings { get; private set; }
         public BindingMap ParameterBindings { get; private set; }
         public ProjectLocation ActiveProjectLocation { get; private set; }
-        public string PathName { get; internal set; }
 
         public Element GetElement(ElementId id)
         {
@@ -126,7 +124,6 @@ namespace Autodesk.Revit.DB
             app.Username = (string)root.Attribute("user") ?? "user";
             app.LoginUserId = (string)root.Attribute("login") ?? app.Username;
             Document doc = new Document(app);
-            doc.PathName = path;
             doc.ActiveProjectLocation.Angle = (double?)root.Attribute("projectAngle") ?? 0;
             foreach (XElement x in root.Elements("Element"))
             {
@@ -280,8 +277,6 @@ namespace Autodesk.Revit.DB
     public class ElementType : Element { }
 
     public class FamilySymbol : ElementType { }
-
-    public class ProjectInfo : Element { }
 
     public class Level : Element { }
 

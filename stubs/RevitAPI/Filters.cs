@@ -33,7 +33,6 @@ namespace Autodesk.Revit.DB
         public FilteredElementCollector WhereElementIsNotElementType() { return Where(e => !(e is ElementType)); }
         public Element FirstElement() { return elements.FirstOrDefault(); }
         public IList<Element> ToElements() { return elements.ToList(); }
-        public ICollection<ElementId> ToElementIds() { return elements.Select(e => e.Id).ToList(); }
         public IEnumerator<Element> GetEnumerator() { return elements.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -117,13 +116,11 @@ namespace Autodesk.Revit.DB
     public class ParameterFilterElement : FilterElement
     {
         public ElementFilter ElementFilter { get; private set; }
-        public ICollection<ElementId> Categories { get; private set; }
 
         public static ParameterFilterElement Create(Document document, string name, ICollection<ElementId> categories, ElementFilter elementFilter)
         {
             ParameterFilterElement filter = new ParameterFilterElement();
             filter.name = name;
-            filter.Categories = categories.ToList();
             filter.ElementFilter = elementFilter;
             string categoryNames = string.Join(", ", categories.Select(c => Enum.IsDefined(typeof(BuiltInCategory), c.IntegerValue) ? ((BuiltInCategory)c.IntegerValue).ToString() : c.ToString()));
             return document.Create(filter, "'" + name + "' for [" + categoryNames + "] where " + elementFilter.Describe(document));

@@ -53,16 +53,14 @@ namespace Autodesk.Revit.UI
 
     public class UIApplication
     {
-        public UIApplication(Document document) { ActiveUIDocument = new UIDocument(document); Application = document.Application; }
+        public UIApplication(Document document) { ActiveUIDocument = new UIDocument(document); }
         public UIDocument ActiveUIDocument { get; private set; }
-        public Autodesk.Revit.ApplicationServices.Application Application { get; private set; }
     }
 
     public class ExternalCommandData
     {
         public ExternalCommandData(UIApplication application) { Application = application; }
         public UIApplication Application { get; private set; }
-        public View View { get { return Application.ActiveUIDocument.Document.ActiveView; } }
     }
 
     public enum TaskDialogResult { None, Ok, Cancel }
