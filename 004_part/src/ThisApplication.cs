@@ -232,6 +232,7 @@ namespace myModule
 
                     Element getTage = doc1.GetElement(tagTestet);
                     
+                    if (getTage == null) { continue; }
                     if(getTage.GetType().ToString() == "Autodesk.Revit.DB.Dimension")
                     {
                         Autodesk.Revit.DB.Dimension Callout = (Autodesk.Revit.DB.Dimension)getTage;                       
@@ -253,6 +254,7 @@ namespace myModule
 
                     Element getTage = doc1.GetElement(tagTestet);
 
+                    if (getTage == null) { continue; }
                     if (getTage.GetType().ToString() == "Autodesk.Revit.DB.Dimension")
                     {
                         Autodesk.Revit.DB.Dimension Callout = (Autodesk.Revit.DB.Dimension)getTage;
@@ -315,8 +317,8 @@ namespace myModule
          internal static ElementId GetTaggedLocalElementId(IndependentTag Itag)
         {
             ICollection<Element> getsss =Itag.GetTaggedLocalElements();
-            Element firstTaggedElement = getsss.First();
-            ElementId eleId = firstTaggedElement.Id;
+            Element firstTaggedElement = getsss.FirstOrDefault();
+            ElementId eleId = firstTaggedElement == null ? ElementId.InvalidElementId : firstTaggedElement.Id;
             return eleId;
         }
 

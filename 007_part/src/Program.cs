@@ -197,6 +197,8 @@ namespace myModule
                     taggedId = AutodeskDimension(tag);
 
                 Element tagged = V.doc.GetElement(taggedId);
+                if (tagged == null)
+                    continue;
                 if (tagged.GetType().ToString() == "Autodesk.Revit.DB.Dimension")
                 {
                     Dimension dimension = (Dimension)tagged;
@@ -248,7 +250,7 @@ namespace myModule
                 }
                 else if (item.ToString() == "Autodesk.Revit.DB.Structure.RebarContainer")
                 {
-                    Rebar rebar = item as Rebar;
+                    RebarContainer rebar = item as RebarContainer;
                     V.SingRebar.Add(rebar);
                 }
                 else
@@ -476,8 +478,8 @@ namespace myModule
         internal static ElementId getelement(Autodesk.Revit.DB.IndependentTag Itag)
         {
             var elm = Itag.GetTaggedLocalElements();
-            Autodesk.Revit.DB.Element t = elm.First();
-            ElementId elm_id = t.Id;
+            Autodesk.Revit.DB.Element t = elm.FirstOrDefault();
+            ElementId elm_id = t == null ? ElementId.InvalidElementId : t.Id;
             return elm_id;
         }
 

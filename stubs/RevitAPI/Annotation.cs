@@ -24,7 +24,8 @@ namespace Autodesk.Revit.DB
 
         public ICollection<Element> GetTaggedLocalElements()
         {
-            return new List<Element> { Document.GetElement(TaggedLocalElementId) };
+            Element tagged = Document.GetElement(TaggedLocalElementId);
+            return tagged == null ? new List<Element>() : new List<Element> { tagged };
         }
 
         internal static IndependentTag Make(Document document, ElementId viewId, ElementId tagged, XYZ point)

@@ -1,4 +1,4 @@
-// Stand-in for the Revit API: rebars and rebars in area/path systems, with their per-view display settings.
+// Stand-in for the Revit API: rebars, rebar containers and rebars in area/path systems, with their per-view display settings.
 using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
@@ -65,4 +65,6 @@ namespace Autodesk.Revit.DB.Structure
     public class Rebar : RebarElement { }
 
     public class RebarInSystem : RebarElement { }
+
+    public class RebarContainer : Element { }
 }

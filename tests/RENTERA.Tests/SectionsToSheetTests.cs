@@ -47,11 +47,12 @@ namespace RENTERA.Tests
         }
 
         [Fact]
-        public void ACancelledDialogPlacesNothingAndANumberWithoutDotIsKeptWhole()
+        public void ACancelledDialogPlacesNothingAndTheDrawingNumberIsWhatFollowsTheDotZero()
         {
             Document doc = Models.Open(Sheet(100, "105", "Výkres výstuže") + Section(11, "VV105 Rez 1-1", "---"), activeView: 100);
             Assert.Equal("105 VV105", Run(doc, false));
             Assert.Empty(Placed(doc));
+            Assert.Equal("10.01 VV1", Run(Models.Open(Sheet(100, "10.01", "Výkres výstuže"), activeView: 100), false));
         }
     }
 }

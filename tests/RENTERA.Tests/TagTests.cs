@@ -41,7 +41,8 @@ namespace RENTERA.Tests
         public void TagALLAnnotatesSetsAndTagsSingleBarsWithTheSettingsTypes()
         {
             Models.SettingsFile("Set 45", "Set Default", "Rebar Tag : Standard", "Partition");
-            Document doc = Models.Open(Section + Types + Bar(21, 4, "S-101", 0, 4) + Bar(22, 3, "S-101", 3, 3) + Bar(23, 1, "S-101", 6, 2));
+            Document doc = Models.Open(Section + Types + Bar(21, 4, "S-101", 0, 4) + Bar(22, 3, "S-101", 3, 3) + Bar(23, 1, "S-101", 6, 2)
+                + Bar(26, 1, "S-101", 9, 2).Replace("'Rebar'", "'RebarContainer'"));
             new Kotovanie::myModule.ThisApplication().dll(Models.UI(doc));
             var annotations = new FilteredElementCollector(doc).OfClass(typeof(MultiReferenceAnnotation)).Cast<MultiReferenceAnnotation>()
                 .Select(a => (IndependentTag)doc.GetElement(a.TagId)).ToList();
@@ -49,17 +50,22 @@ namespace RENTERA.Tests
             IndependentTag single = new FilteredElementCollector(doc).OfClass(typeof(IndependentTag)).Cast<IndependentTag>().Single(t => t.TaggedLocalElementId.IntegerValue == 23);
             Assert.Equal(41, single.GetTypeId().IntegerValue);
             Assert.Equal(System.Math.PI, single.LookupParameter("Angle").AsDouble(), 6);
+            IndependentTag container = new FilteredElementCollector(doc).OfClass(typeof(IndependentTag)).Cast<IndependentTag>().Single(t => t.TaggedLocalElementId.IntegerValue == 26);
+            Assert.Equal(41, container.GetTypeId().IntegerValue);
         }
 
         // Counted are the rebars of the sheet's filter value that are not halftone; a multi-rebar
-        // annotation tags its dimension, whose references count as tagged.
-        [Fact]
-        public void BothSayAllRebarsAreTaggedWhenEveryCountedRebarIsTagged()
+        // annotation tags its dimension, whose references count as tagged; a tag of a linked model's element counts nothing.
+        [Theory]
+        [InlineData("2024")]
+        [InlineData("2022")]
+        public void BothSayAllRebarsAreTaggedWhenEveryCountedRebarIsTagged(string version)
         {
             Models.SettingsFile("Set 45", "Set Default", "Rebar Tag : Standard", "Partition");
             string model = Section + Bar(21, 4, "S-101", 0, 0) + Bar(22, 2, "S-102", 0, 0) + Bar(24, 2, "S-101", 0, 0) + Bar(25, 3, "S-101", 0, 0)
-                + Tag(51, 21) + Tag(52, 60) + "<Element id='60' class='Dimension' category='OST_Dimensions' views='10' references='25'/>";
-            Document doc = Models.Open(model);
+                + Tag(51, 21) + Tag(52, 60) + "<Element id='60' class='Dimension' category='OST_Dimensions' views='10' references='25'/>"
+                + "<Element id='53' class='IndependentTag' category='OST_RebarTags' views='10'/>";
+            Document doc = Models.Open(model, version: version);
             string checker = Models.Journal(() => new RebarTag::myModule.ThisApplication().dll(Models.UI(doc)));
             string tagAll = Models.Journal(() => new Kotovanie::myModule.ThisApplication().dll(Models.UI(doc)));
             Assert.Equal("TaskDialog: Rebars Tag Checker: All rebars are tagged", checker.Trim());

@@ -73,7 +73,7 @@ namespace myModule
             System.String dwgsheetnumber = v.LookupParameter("Sheet Number").AsString();
             if (dwgsheetnumber.Contains(".0"))
             {
-                dwgsheetnumber = v.LookupParameter("Sheet Number").AsString().Split(new char[] { '0' })[1];
+                dwgsheetnumber = v.LookupParameter("Sheet Number").AsString().Split(new string[] { ".0" }, StringSplitOptions.None)[1];
             }
             else if (dwgsheetnumber.Contains("."))
             {
