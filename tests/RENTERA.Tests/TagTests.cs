@@ -63,8 +63,7 @@ namespace RENTERA.Tests
         {
             Models.SettingsFile("Set 45", "Set Default", "Rebar Tag : Standard", "Partition");
             string model = Section + Bar(21, 4, "S-101", 0, 0) + Bar(22, 2, "S-102", 0, 0) + Bar(24, 2, "S-101", 0, 0) + Bar(25, 3, "S-101", 0, 0)
-                + Tag(51, 21) + Tag(52, 60) + "<Element id='60' class='Dimension' category='OST_Dimensions' views='10' references='25'/>"
-                + "<Element id='53' class='IndependentTag' category='OST_RebarTags' views='10'/>";
+                + Tag(51, 21) + Tag(52, 60) + "<Element id='60' class='Dimension' category='OST_Dimensions' views='10' references='25'/>" + Tag(53, -1);
             Document doc = Models.Open(model, version: version);
             string checker = Models.Journal(() => new RebarTag::myModule.ThisApplication().dll(Models.UI(doc)));
             string tagAll = Models.Journal(() => new Kotovanie::myModule.ThisApplication().dll(Models.UI(doc)));
