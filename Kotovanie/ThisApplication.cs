@@ -148,7 +148,6 @@ namespace myModule
                 return;
             }
 
-            string filterParameter = FilterParameterPublic;
             string sheetNumber = V.view.LookupParameter("Sheet Number").AsString();
 
             if (sheetNumber == "---")
@@ -170,7 +169,7 @@ namespace myModule
                     {
                         try
                         {
-                            if (rebar.LookupParameter(filterParameter).AsString() == sheetNumber)
+                            if (rebar.LookupParameter(FilterParameterPublic).AsString() == sheetNumber)
                             {
                                 visibleRebars.Add(rebar);
                                 visibleRebarIds.Add(rebar.Id);
@@ -472,15 +471,13 @@ namespace myModule
 
         internal static ElementId AutodeskDimension(Autodesk.Revit.DB.IndependentTag Itag)
         {
-            Autodesk.Revit.DB.ElementId ATI = Itag.TaggedLocalElementId;
-            return ATI;
+            return Itag.TaggedLocalElementId;
         }
         internal static ElementId getelement(Autodesk.Revit.DB.IndependentTag Itag)
         {
             var elm = Itag.GetTaggedLocalElements();
             Autodesk.Revit.DB.Element t = elm.FirstOrDefault();
-            ElementId elm_id = t == null ? ElementId.InvalidElementId : t.Id;
-            return elm_id;
+            return t == null ? ElementId.InvalidElementId : t.Id;
         }
 
         private static bool setpoint(IndependentTag tag, Reference tagRef, Element h, ref Variables V)

@@ -52,7 +52,7 @@ namespace RENTERA
             catch { };
             try
             {
-                RibbonPanel curPanel = a.CreateRibbonPanel(tab, "Rebar Presentation");
+                a.CreateRibbonPanel(tab, "Rebar Presentation");
             }
             catch { };
             List<RibbonPanel> Panels = a.GetRibbonPanels(tab);
@@ -94,8 +94,7 @@ namespace RENTERA
                     {
                         object o = Activator.CreateInstance(type);
                         object[] parameters = new object[] { commandData, external_app_path, elements };
-                        object test1 = null;
-                        test1 = type.InvokeMember("Execute",
+                        type.InvokeMember("Execute",
                                     System.Reflection.BindingFlags.InvokeMethod, null,
                                     o,
                                     parameters);

@@ -64,7 +64,7 @@ namespace RENTERA
 
             try
             {
-                RibbonPanel r1 = a.CreateRibbonPanel(tabName, "Settings");
+                a.CreateRibbonPanel(tabName, "Settings");
             }
             catch
             {
@@ -125,8 +125,7 @@ namespace RENTERA
 
                         var parametr = new object[] { commandData, thisPath, elements };
 
-                        object returnValue = null;
-                        returnValue = tx.InvokeMember("Execute", BindingFlags.InvokeMethod, null, ex, parametr);
+                        tx.InvokeMember("Execute", BindingFlags.InvokeMethod, null, ex, parametr);
 
                         break;
                     }
@@ -203,7 +202,7 @@ namespace RENTERA
 
             try
             {
-                RibbonPanel r1 = a.CreateRibbonPanel(tabName, "Rebar Presentation");
+                a.CreateRibbonPanel(tabName, "Rebar Presentation");
             }
             catch
             {
@@ -263,8 +262,7 @@ namespace RENTERA
 
                         var parametr = new object[] { commandData, thisPath, elements };
 
-                        object returnValue = null;
-                        returnValue = tx.InvokeMember("Execute", BindingFlags.InvokeMethod, null, ex, parametr);
+                        tx.InvokeMember("Execute", BindingFlags.InvokeMethod, null, ex, parametr);
 
                         break;
                     }

@@ -166,8 +166,6 @@ namespace myModule
 
 
 
-            string filterParameterPub = FilterParameterPublic;
-
             string SheetNumber = view1.LookupParameter("Sheet Number").AsString();
 
             if (SheetNumber == "---")
@@ -194,7 +192,7 @@ namespace myModule
                     {
                         try
                         {
-                            if (rebo.LookupParameter(filterParameterPub).AsString() == SheetNumber)
+                            if (rebo.LookupParameter(FilterParameterPublic).AsString() == SheetNumber)
                             {
                                 usableRebars.Add(rebo);
                                 usableRebarIds.Add(rebo.Id);
@@ -318,8 +316,7 @@ namespace myModule
         {
             ICollection<Element> getsss =Itag.GetTaggedLocalElements();
             Element firstTaggedElement = getsss.FirstOrDefault();
-            ElementId eleId = firstTaggedElement == null ? ElementId.InvalidElementId : firstTaggedElement.Id;
-            return eleId;
+            return firstTaggedElement == null ? ElementId.InvalidElementId : firstTaggedElement.Id;
         }
 
         internal static ElementId GetTaggedLocalElementId_2022(IndependentTag Itag)

@@ -79,10 +79,6 @@ namespace myModule
             {
                 dwgsheetnumber = v.LookupParameter("Sheet Number").AsString().Split(new char[] { '.' })[1];
             }
-            else
-            {
-                dwgsheetnumber = dwgsheetnumber;
-            }
 
 
             try

@@ -27,7 +27,7 @@ namespace myModule
             Document doc = uidoc.Document;
             View currentview = doc.ActiveView;
             ElementCategoryFilter filterRebarStructural = new ElementCategoryFilter(BuiltInCategory.OST_Rebar);
-            List<Element> reb = new FilteredElementCollector(doc, ((Element)doc.ActiveView).Id).WherePasses(filterRebarStructural).ToElements() as List<Element>;
+            List<Element> reb = new FilteredElementCollector(doc, doc.ActiveView.Id).WherePasses(filterRebarStructural).ToElements() as List<Element>;
 
             using (Transaction transaction = new Transaction(doc))
             {

@@ -106,7 +106,7 @@ namespace myModule
             LogName = logName;
            
             ElementCategoryFilter filterRebarStructural = new ElementCategoryFilter(BuiltInCategory.OST_Rebar);
-            List<Element> reb = new FilteredElementCollector(doc, ((Element)doc.ActiveView).Id).WherePasses(filterRebarStructural).ToElements() as List<Element>;
+            List<Element> reb = new FilteredElementCollector(doc, doc.ActiveView.Id).WherePasses(filterRebarStructural).ToElements() as List<Element>;
 
            
             using (Transaction transaction = new Transaction(doc))
