@@ -121,11 +121,11 @@ namespace RENTERA
                 {
                     if (tx.Name.ToLower() == ME.ToLower())
                     {
-                        object ex = Activator.CreateInstance(tx);
+                        object instance = Activator.CreateInstance(tx);
 
                         var parametr = new object[] { commandData, thisPath, elements };
 
-                        tx.InvokeMember("Execute", BindingFlags.InvokeMethod, null, ex, parametr);
+                        tx.InvokeMember("Execute", BindingFlags.InvokeMethod, null, instance, parametr);
 
                         break;
                     }
@@ -258,11 +258,11 @@ namespace RENTERA
                 {
                     if (tx.Name.ToLower() == ME.ToLower())
                     {
-                      object ex = Activator.CreateInstance(tx);
+                      object instance = Activator.CreateInstance(tx);
 
                         var parametr = new object[] { commandData, thisPath, elements };
 
-                        tx.InvokeMember("Execute", BindingFlags.InvokeMethod, null, ex, parametr);
+                        tx.InvokeMember("Execute", BindingFlags.InvokeMethod, null, instance, parametr);
 
                         break;
                     }
@@ -302,30 +302,30 @@ namespace RENTERA
         public Result OnStartup(UIControlledApplication application)
         {
 
-            WallUpdater door = new WallUpdater(application.ActiveAddInId);
+            WallUpdater updater = new WallUpdater(application.ActiveAddInId);
 
-            UpdaterRegistry.RegisterUpdater(door);
+            UpdaterRegistry.RegisterUpdater(updater);
 
             ElementFilter doors = new ElementCategoryFilter(BuiltInCategory.OST_Doors);
             ElementFilter windows = new ElementCategoryFilter(BuiltInCategory.OST_Windows);
             ElementFilter platform = new ElementCategoryFilter(BuiltInCategory.OST_ProjectBasePoint);
 
             //Na sve promene...
-            UpdaterRegistry.AddTrigger(door.GetUpdaterId(), doors, Autodesk.Revit.DB.Element.GetChangeTypeAny());
-            UpdaterRegistry.AddTrigger(door.GetUpdaterId(), windows, Autodesk.Revit.DB.Element.GetChangeTypeAny());
-            UpdaterRegistry.AddTrigger(door.GetUpdaterId(), platform, Autodesk.Revit.DB.Element.GetChangeTypeAny());
+            UpdaterRegistry.AddTrigger(updater.GetUpdaterId(), doors, Autodesk.Revit.DB.Element.GetChangeTypeAny());
+            UpdaterRegistry.AddTrigger(updater.GetUpdaterId(), windows, Autodesk.Revit.DB.Element.GetChangeTypeAny());
+            UpdaterRegistry.AddTrigger(updater.GetUpdaterId(), platform, Autodesk.Revit.DB.Element.GetChangeTypeAny());
 
             //... i na dodavanje novih elemenata.
-            UpdaterRegistry.AddTrigger(door.GetUpdaterId(), doors, Autodesk.Revit.DB.Element.GetChangeTypeElementAddition());
-            UpdaterRegistry.AddTrigger(door.GetUpdaterId(), windows, Autodesk.Revit.DB.Element.GetChangeTypeElementAddition());
+            UpdaterRegistry.AddTrigger(updater.GetUpdaterId(), doors, Autodesk.Revit.DB.Element.GetChangeTypeElementAddition());
+            UpdaterRegistry.AddTrigger(updater.GetUpdaterId(), windows, Autodesk.Revit.DB.Element.GetChangeTypeElementAddition());
 
             return Result.Succeeded;
         }
 
         public Result OnShutdown(UIControlledApplication application)
         {
-            WallUpdater door = new WallUpdater(application.ActiveAddInId);
-            UpdaterRegistry.UnregisterUpdater(door.GetUpdaterId());
+            WallUpdater updater = new WallUpdater(application.ActiveAddInId);
+            UpdaterRegistry.UnregisterUpdater(updater.GetUpdaterId());
             return Result.Succeeded;
         }
     }
@@ -351,21 +351,21 @@ namespace RENTERA
         {
             Document document = data.GetDocument();
 
-            FilteredElementCollector collector = new FilteredElementCollector(document);
-            collector.OfCategory(BuiltInCategory.OST_Doors).WhereElementIsNotElementType();
+            FilteredElementCollector doorCollector = new FilteredElementCollector(document);
+            doorCollector.OfCategory(BuiltInCategory.OST_Doors).WhereElementIsNotElementType();
 
-            FilteredElementCollector collector1 = new FilteredElementCollector(document);
-            collector1.OfCategory(BuiltInCategory.OST_Windows).WhereElementIsNotElementType();
+            FilteredElementCollector windowCollector = new FilteredElementCollector(document);
+            windowCollector.OfCategory(BuiltInCategory.OST_Windows).WhereElementIsNotElementType();
 
-            FilteredElementCollector collector3 = new FilteredElementCollector(document);
-            collector3.OfCategory(BuiltInCategory.OST_Levels).WhereElementIsNotElementType();
+            FilteredElementCollector levelCollector = new FilteredElementCollector(document);
+            levelCollector.OfCategory(BuiltInCategory.OST_Levels).WhereElementIsNotElementType();
 
-            FilteredElementCollector colLevel = new FilteredElementCollector(document);
-            double platform = colLevel.OfCategory(BuiltInCategory.OST_ProjectBasePoint).ToElements()[0].LookupParameter("Elev").AsDouble() * 304.8;
+            FilteredElementCollector basePointCollector = new FilteredElementCollector(document);
+            double platform = basePointCollector.OfCategory(BuiltInCategory.OST_ProjectBasePoint).ToElements()[0].LookupParameter("Elev").AsDouble() * 304.8;
 
             List<double> Grede = new List<double>();
 
-            foreach (Element e in collector3)
+            foreach (Element e in levelCollector)
             {
                 double grede = Math.Round(e.LookupParameter("Elevation").AsDouble() * 304.8);
                 Grede.Add(grede + platform);
@@ -399,12 +399,12 @@ namespace RENTERA
 
                         double sill = Math.Round(k.Z * 304.8);
 
-                        double sillproj = Math.Round(sill + head);
+                        double headproj = Math.Round(sill + head);
                         double sillshar = Math.Round(sill - platform);
-                        double headroj = Math.Round(sillproj - platform);
+                        double headshar = Math.Round(headproj - platform);
 
-                        c.LookupParameter("Head project elevation").Set(sillproj / 304.8);
-                        c.LookupParameter("Head shared elevation").Set(headroj / 304.8);
+                        c.LookupParameter("Head project elevation").Set(headproj / 304.8);
+                        c.LookupParameter("Head shared elevation").Set(headshar / 304.8);
                         c.LookupParameter("Sill project elevation").Set(sill / 304.8);
                         c.LookupParameter("Sill shared elevation").Set(sillshar / 304.8);
                     }
@@ -422,9 +422,9 @@ namespace RENTERA
                 }
                 else if (c != null && c.Name.ToString() == "")
                 {
-                    foreach (Element p in collector)
+                    foreach (Element p in doorCollector)
                     {
-                        if (collector != null)
+                        if (doorCollector != null)
                         {
                             try
                             {
@@ -445,12 +445,12 @@ namespace RENTERA
 
                                 double sill = Math.Round(k.Z * 304.8);
 
-                                double sillproj = Math.Round(sill + head);
+                                double headproj = Math.Round(sill + head);
                                 double sillshar = Math.Round(sill - platform);
-                                double headroj = Math.Round(sillproj - platform);
+                                double headshar = Math.Round(headproj - platform);
 
-                                p.LookupParameter("SOFiSTiK_HeadProject").Set(sillproj / 304.8);
-                                p.LookupParameter("SOFiSTiK_HeadShared").Set(headroj / 304.8);
+                                p.LookupParameter("SOFiSTiK_HeadProject").Set(headproj / 304.8);
+                                p.LookupParameter("SOFiSTiK_HeadShared").Set(headshar / 304.8);
                                 p.LookupParameter("SOFiSTiK_SillProject").Set(sill / 304.8);
                                 p.LookupParameter("SOFiSTiK_SillShared").Set(sillshar / 304.8);
                             }
@@ -468,9 +468,9 @@ namespace RENTERA
                         }
                     }
 
-                    foreach (Element p in collector1)
+                    foreach (Element p in windowCollector)
                     {
-                        if (collector1 != null)
+                        if (windowCollector != null)
                         {
                             try
                             {
@@ -491,12 +491,12 @@ namespace RENTERA
 
                                 double sill = Math.Round(k.Z * 304.8);
 
-                                double sillproj = Math.Round(sill + head);
+                                double headproj = Math.Round(sill + head);
                                 double sillshar = Math.Round(sill - platform);
-                                double headroj = Math.Round(sillproj - platform);
+                                double headshar = Math.Round(headproj - platform);
 
-                                p.LookupParameter("SOFiSTiK_HeadProject").Set(sillproj / 304.8);
-                                p.LookupParameter("SOFiSTiK_HeadShared").Set(headroj / 304.8);
+                                p.LookupParameter("SOFiSTiK_HeadProject").Set(headproj / 304.8);
+                                p.LookupParameter("SOFiSTiK_HeadShared").Set(headshar / 304.8);
                                 p.LookupParameter("SOFiSTiK_SillProject").Set(sill / 304.8);
                                 p.LookupParameter("SOFiSTiK_SillShared").Set(sillshar / 304.8);
                             }
@@ -536,12 +536,12 @@ namespace RENTERA
 
                         double sill = Math.Round(k.Z * 304.8);
 
-                        double sillproj = Math.Round(sill + head);
+                        double headproj = Math.Round(sill + head);
                         double sillshar = Math.Round(sill - platform);
-                        double headroj = Math.Round(sillproj - platform);
+                        double headshar = Math.Round(headproj - platform);
 
-                        c.LookupParameter("Head project elevation").Set(sillproj / 304.8);
-                        c.LookupParameter("Head shared elevation").Set(headroj / 304.8);
+                        c.LookupParameter("Head project elevation").Set(headproj / 304.8);
+                        c.LookupParameter("Head shared elevation").Set(headshar / 304.8);
                         c.LookupParameter("Sill project elevation").Set(sill / 304.8);
                         c.LookupParameter("Sill shared elevation").Set(sillshar / 304.8);
 
@@ -626,12 +626,12 @@ namespace RENTERA
 
                         double sill = Math.Round(k.Z * 304.8);
 
-                        double sillproj = Math.Round(sill + head);
+                        double headproj = Math.Round(sill + head);
                         double sillshar = Math.Round(sill - platform);
-                        double headroj = Math.Round(sillproj - platform);
+                        double headshar = Math.Round(headproj - platform);
 
-                        c.LookupParameter("SOFiSTiK_HeadProject").Set(sillproj / 304.8);
-                        c.LookupParameter("SOFiSTiK_HeadShared").Set(headroj / 304.8);
+                        c.LookupParameter("SOFiSTiK_HeadProject").Set(headproj / 304.8);
+                        c.LookupParameter("SOFiSTiK_HeadShared").Set(headshar / 304.8);
                         c.LookupParameter("SOFiSTiK_SillProject").Set(sill / 304.8);
                         c.LookupParameter("SOFiSTiK_SillShared").Set(sillshar / 304.8);
                     }
