@@ -37,8 +37,8 @@ namespace ClassLibrary1
 
         public override void Uninstall(IDictionary stateSaver)
         {
-            string fold_xml = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Autodesk\Revit\Addins";
-            bool exists_and_searched = Directory.Exists(fold_xml);
+            string addinFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Autodesk\Revit\Addins";
+            bool exists = Directory.Exists(addinFolder);
             RegistryKey RegKey = null;
 
             //Nájdeme cestu do registra
@@ -49,13 +49,13 @@ namespace ClassLibrary1
 
 
 
-            if (exists_and_searched)
+            if (exists)
             {
                 try
                 {
-                    foreach (string roaming_appdata in Directory.GetDirectories(fold_xml))
+                    foreach (string versionFolder in Directory.GetDirectories(addinFolder))
                     {
-                        File.Delete(roaming_appdata + @"\" + myAddinDLL + ".addin");
+                        File.Delete(versionFolder + @"\" + myAddinDLL + ".addin");
                     }
                         
                 }
@@ -137,7 +137,7 @@ namespace ClassLibrary1
             root1.Add(VendorDescriptionElm1);
             xmlTree.Add(root1);
             #endregion
-            #region setAddinAppFilter
+            #region setAddinAppShowMiddle
             XElement root12 = new XElement("AddIn",
                 new XAttribute("Type", "Application"));
 
@@ -155,7 +155,7 @@ namespace ClassLibrary1
             root12.Add(VendorDescriptionElm12);
             xmlTree.Add(root12);
             #endregion
-            #region setAddinAppFilter
+            #region setAddinAppShowAll
             XElement root13 = new XElement("AddIn",
     new XAttribute("Type", "Application"));
 
