@@ -191,9 +191,9 @@ namespace myModule
                 IndependentTag tag = tagElement as IndependentTag;
                 ElementId taggedId;
                 if (Convert.ToInt32(V.doc.Application.VersionNumber) > 2022)
-                    taggedId = getelement(tag);
+                    taggedId = GetTaggedLocalElementId(tag);
                 else
-                    taggedId = AutodeskDimension(tag);
+                    taggedId = GetTaggedLocalElementId_2022(tag);
 
                 Element tagged = V.doc.GetElement(taggedId);
                 if (tagged == null)
@@ -469,11 +469,11 @@ namespace myModule
             }
         }
 
-        internal static ElementId AutodeskDimension(Autodesk.Revit.DB.IndependentTag Itag)
+        internal static ElementId GetTaggedLocalElementId_2022(Autodesk.Revit.DB.IndependentTag Itag)
         {
             return Itag.TaggedLocalElementId;
         }
-        internal static ElementId getelement(Autodesk.Revit.DB.IndependentTag Itag)
+        internal static ElementId GetTaggedLocalElementId(Autodesk.Revit.DB.IndependentTag Itag)
         {
             var elm = Itag.GetTaggedLocalElements();
             Autodesk.Revit.DB.Element t = elm.FirstOrDefault();

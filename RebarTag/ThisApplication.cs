@@ -128,7 +128,7 @@ namespace myModule
             List<Element> usableRebars = new List<Element>();
             List<ElementId> usableRebarIds = new List<ElementId>();
             List<ElementId> NonUsableRebarIds = new List<ElementId>();
-            String filterParameter = "none";
+            String settingsPath = "none";
             string pathAll = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\" + "SetupRENTERA.txt";
 
             String path = (new Uri(Assembly.GetExecutingAssembly().CodeBase)).LocalPath;
@@ -137,20 +137,20 @@ namespace myModule
 
             if (pathFolderInstalled.Contains(pathFolderFirst))
             {
-                filterParameter = pathAll;
+                settingsPath = pathAll;
             }
             else
             {
-                filterParameter = pathFolderInstalled;
+                settingsPath = pathFolderInstalled;
             }
 
-            List<string> AllSubdirectoriesString = new List<string>();
+            List<string> settings = new List<string>();
 
             try
             {
-                AllSubdirectoriesString = File.ReadAllLines(filterParameter).ToList();          
+                settings = File.ReadAllLines(settingsPath).ToList();          
 
-                FilterParameterPublic = AllSubdirectoriesString[3];
+                FilterParameterPublic = settings[3];
                 if (FilterParameterPublic == @"Please Select parameter !!!")
                 {
                     System.Windows.Forms.MessageBox.Show("First you need to set the FILTER RULE PARAMETER in SETTINGS!!! (Partition or SOFiSTiK_Assignment or enter some reinforcement parameter)");
@@ -218,7 +218,7 @@ namespace myModule
                            
             }
                
-            List<ElementId> rebarIDS = new List<ElementId>();
+            List<ElementId> taggedIds = new List<ElementId>();
 
             foreach (Element tag in rebarTags)
             {
@@ -226,59 +226,59 @@ namespace myModule
 
                 if (Convert.ToInt32(doc1.Application.VersionNumber) > 2022)
                 {
-                    ElementId tagTestet = GetTaggedLocalElementId(Itag);
+                    ElementId taggedId = GetTaggedLocalElementId(Itag);
 
-                    Element getTage = doc1.GetElement(tagTestet);
+                    Element tagged = doc1.GetElement(taggedId);
                     
-                    if (getTage == null) { continue; }
-                    if(getTage.GetType().ToString() == "Autodesk.Revit.DB.Dimension")
+                    if (tagged == null) { continue; }
+                    if(tagged.GetType().ToString() == "Autodesk.Revit.DB.Dimension")
                     {
-                        Autodesk.Revit.DB.Dimension Callout = (Autodesk.Revit.DB.Dimension)getTage;                       
-                        foreach(Reference current in Callout.References)
+                        Autodesk.Revit.DB.Dimension dimension = (Autodesk.Revit.DB.Dimension)tagged;                       
+                        foreach(Reference current in dimension.References)
                         {
-                            rebarIDS.Add(current.ElementId);
+                            taggedIds.Add(current.ElementId);
                         }
                     }
                     else
                     {
-                        rebarIDS.Add(tagTestet);
+                        taggedIds.Add(taggedId);
                     }
                     
                 }
                 else
                 {
 
-                    ElementId tagTestet = GetTaggedLocalElementId_2022(Itag);
+                    ElementId taggedId = GetTaggedLocalElementId_2022(Itag);
 
-                    Element getTage = doc1.GetElement(tagTestet);
+                    Element tagged = doc1.GetElement(taggedId);
 
-                    if (getTage == null) { continue; }
-                    if (getTage.GetType().ToString() == "Autodesk.Revit.DB.Dimension")
+                    if (tagged == null) { continue; }
+                    if (tagged.GetType().ToString() == "Autodesk.Revit.DB.Dimension")
                     {
-                        Autodesk.Revit.DB.Dimension Callout = (Autodesk.Revit.DB.Dimension)getTage;
-                        foreach (Reference current in Callout.References)
+                        Autodesk.Revit.DB.Dimension dimension = (Autodesk.Revit.DB.Dimension)tagged;
+                        foreach (Reference current in dimension.References)
                         {
-                            rebarIDS.Add(current.ElementId);
+                            taggedIds.Add(current.ElementId);
                         }
                     }
                     else
                     {
-                        rebarIDS.Add(tagTestet);
+                        taggedIds.Add(taggedId);
                     }
                 }
 
             }
 
-            List<ElementId> rebarIDS1 = rebarIDS.Distinct().ToList();
+            List<ElementId> distinctTaggedIds = taggedIds.Distinct().ToList();
 
-            List<ElementId> untagedRebarIDS = usableRebarIds.Except(rebarIDS1).ToList();
+            List<ElementId> untaggedIds = usableRebarIds.Except(distinctTaggedIds).ToList();
 
-            List<Element> untageRebar = new List<Element>(); 
-            foreach (ElementId idElement in untagedRebarIDS)
+            List<Element> untaggedRebars = new List<Element>(); 
+            foreach (ElementId idElement in untaggedIds)
             {
-                untageRebar.Add(doc1.GetElement(idElement));
+                untaggedRebars.Add(doc1.GetElement(idElement));
             }
-               if (untageRebar.Count() == 0)
+               if (untaggedRebars.Count() == 0)
             {
                 using (Transaction t = new Transaction(doc1))
                 {
@@ -303,7 +303,7 @@ namespace myModule
                 using (Transaction t = new Transaction(doc1))
                 {
                     t.Start("temp hidde");
-                    view1.HideElementsTemporary(rebarIDS1);
+                    view1.HideElementsTemporary(distinctTaggedIds);
                     view1.HideElementsTemporary(NonUsableRebarIds);
                     t.Commit();
                 }
@@ -314,8 +314,8 @@ namespace myModule
 
          internal static ElementId GetTaggedLocalElementId(IndependentTag Itag)
         {
-            ICollection<Element> getsss =Itag.GetTaggedLocalElements();
-            Element firstTaggedElement = getsss.FirstOrDefault();
+            ICollection<Element> taggedElements =Itag.GetTaggedLocalElements();
+            Element firstTaggedElement = taggedElements.FirstOrDefault();
             return firstTaggedElement == null ? ElementId.InvalidElementId : firstTaggedElement.Id;
         }
 
