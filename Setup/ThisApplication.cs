@@ -98,35 +98,35 @@ namespace myModule
             LogName = username;
 
 
-            ElementCategoryFilter filterimp = new ElementCategoryFilter(BuiltInCategory.OST_MultiReferenceAnnotations);
-            List<Element> EldimpInView = new FilteredElementCollector(doc).WherePasses(filterimp).WhereElementIsElementType().ToElements() as List<Element>;
+            ElementCategoryFilter multiReferenceFilter = new ElementCategoryFilter(BuiltInCategory.OST_MultiReferenceAnnotations);
+            List<Element> multiReferenceTypes = new FilteredElementCollector(doc).WherePasses(multiReferenceFilter).WhereElementIsElementType().ToElements() as List<Element>;
 
-            ElementCategoryFilter filterimpS = new ElementCategoryFilter(BuiltInCategory.OST_RebarTags);
-            List<Element> EldimpInViewS = new FilteredElementCollector(doc).WherePasses(filterimpS).WhereElementIsElementType().ToElements() as List<Element>;
+            ElementCategoryFilter rebarTagFilter = new ElementCategoryFilter(BuiltInCategory.OST_RebarTags);
+            List<Element> rebarTagTypes = new FilteredElementCollector(doc).WherePasses(rebarTagFilter).WhereElementIsElementType().ToElements() as List<Element>;
 
             String txtpath = "none";
-            String txtp = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\SetupRENTERA.txt";
+            String appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\SetupRENTERA.txt";
             string codeBasePath = new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath;
-            String txtp2 = Path.GetDirectoryName(codeBasePath) + @"\Resources\SetupRENTERA.txt";
+            String resourcesPath = Path.GetDirectoryName(codeBasePath) + @"\Resources\SetupRENTERA.txt";
 
-            String WinApp = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-            if (txtp2.Contains(WinApp))
+            String programFilesPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+            if (resourcesPath.Contains(programFilesPath))
             {
-                txtpath = txtp;
+                txtpath = appDataPath;
             }
             else
             {
-                txtpath = txtp2;
+                txtpath = resourcesPath;
             }
             SetupPath = txtpath;
-            List<string> sourcess = new List<string>();
+            List<string> settings = new List<string>();
             try
             {
-                sourcess = File.ReadAllLines(txtpath).ToList();
-                txt1 = sourcess[0];
-                txt2 = sourcess[1];
-                txt3 = sourcess[2];
-                txt4 = sourcess[3];
+                settings = File.ReadAllLines(txtpath).ToList();
+                txt1 = settings[0];
+                txt2 = settings[1];
+                txt3 = settings[2];
+                txt4 = settings[3];
             }
 
             catch
@@ -143,11 +143,11 @@ namespace myModule
                 txt4 = "Please Select parameter !!!";
 
             }
-            foreach (Element el in EldimpInView)
+            foreach (Element el in multiReferenceTypes)
             {
                 ITEMSmulti.Add(el.Name.ToString());
             }
-            foreach (Element elS in EldimpInViewS)
+            foreach (Element elS in rebarTagTypes)
             {
                 try
                 {
