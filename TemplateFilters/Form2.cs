@@ -20,7 +20,7 @@ namespace DLL
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.CenterScreen;
             CheckedListBox items = new CheckedListBox { Name = "items", Left = 12, Top = 12, Width = 260, Height = 210, CheckOnClick = true };
-            items.Items.AddRange(ThisApplication.ChceckBoxItem.ToArray());
+            items.Items.AddRange(ThisApplication.CheckBoxItem.ToArray());
             Button ok = new Button { Name = "ok", Text = "OK", Left = 82, Top = 236, Width = 90, DialogResult = DialogResult.OK };
             Button cancel = new Button { Name = "cancel", Text = "Cancel", Left = 182, Top = 236, Width = 90, DialogResult = DialogResult.Cancel };
             ok.Click += (s, e) => CeknuteItems = items.CheckedItems.Cast<string>().ToList();

@@ -12,7 +12,7 @@ namespace myModule
     public sealed class ThisApplication : Autodesk.Revit.UI.Macros.ApplicationEntryPoint, Autodesk.Revit.UI.IExternalCommand
     {
         public static string LogName = "xx";
-        public static List<string> ChceckBoxItem = new List<string>();
+        public static List<string> CheckBoxItem = new List<string>();
         public static string FilterParameterPublic = "SOFiSTiK_Assignment";
         public Autodesk.Revit.UI.Result Execute(Autodesk.Revit.UI.ExternalCommandData commandData, ref string message, Autodesk.Revit.DB.ElementSet elements)
         {
@@ -273,8 +273,8 @@ namespace myModule
             {
                 FilteredElementCollector collector = new FilteredElementCollector(doc);
                 collector.OfCategory(BuiltInCategory.OST_Rebar).WhereElementIsNotElementType().ToElements();
-                Element dimension = collector.First();
-                ElementId sheetNumberParameter = dimension.LookupParameter(Parameter).Id;
+                Element rebar = collector.First();
+                ElementId sheetNumberParameter = rebar.LookupParameter(Parameter).Id;
 
                 if (Version2023(doc))
                 {
@@ -357,8 +357,8 @@ namespace myModule
             {
                 FilteredElementCollector collector = new FilteredElementCollector(doc);
                 collector.OfCategory(BuiltInCategory.OST_Rebar).WhereElementIsNotElementType().ToElements();
-                Element dimension = collector.First();
-                ElementId sheetNumberParameter = dimension.LookupParameter(Parameter).Id;
+                Element rebar = collector.First();
+                ElementId sheetNumberParameter = rebar.LookupParameter(Parameter).Id;
 
                 if (Version2023(doc))
                 {
@@ -460,8 +460,8 @@ namespace myModule
             {
                 FilteredElementCollector collector = new FilteredElementCollector(doc);
                 collector.OfCategory(BuiltInCategory.OST_Rebar).WhereElementIsNotElementType().ToElements();
-                Element dimension = collector.First();
-                ElementId sheetNumberParameter = dimension.LookupParameter(Parameter).Id;
+                Element rebar = collector.First();
+                ElementId sheetNumberParameter = rebar.LookupParameter(Parameter).Id;
 
                 if (Version2023(doc))
                 {
@@ -538,8 +538,8 @@ namespace myModule
             List<FilterRule> frules = new List<FilterRule>(); // prvý Filter
             FilteredElementCollector collector = new FilteredElementCollector(doc);
             collector.OfCategory(BuiltInCategory.OST_Rebar).WhereElementIsNotElementType().ToElements();
-            Element dimension = collector.First();
-            ElementId sheetNumberParameter = dimension.LookupParameter(Parameter).Id;
+            Element rebar = collector.First();
+            ElementId sheetNumberParameter = rebar.LookupParameter(Parameter).Id;
 
             if (Version2023(doc))
             {
@@ -579,8 +579,8 @@ namespace myModule
             {
                 FilteredElementCollector collector = new FilteredElementCollector(doc);
                 collector.OfCategory(BuiltInCategory.OST_Rebar).WhereElementIsNotElementType().ToElements();
-                Element dimension = collector.First();
-                ElementId sheetNumberParameter = dimension.LookupParameter(Parameter).Id;
+                Element rebar = collector.First();
+                ElementId sheetNumberParameter = rebar.LookupParameter(Parameter).Id;
 
                 if (Version2023(doc))
                 {
@@ -676,8 +676,8 @@ namespace myModule
             {
                 FilteredElementCollector collector = new FilteredElementCollector(doc);
                 collector.OfCategory(BuiltInCategory.OST_Viewports).WhereElementIsNotElementType().ToElements();
-                Element dimension = collector.First();
-                ElementId sheetNumberParameter = dimension.LookupParameter("Sheet Number").Id;
+                Element viewport = collector.First();
+                ElementId sheetNumberParameter = viewport.LookupParameter("Sheet Number").Id;
 
                 if (Version2023(doc))
                 {
@@ -869,28 +869,28 @@ namespace myModule
             string myRevitName = app.Username;
             ThisApplication.LogName = myRevitName;
 
-            string pathday = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\SetupRENTERA.txt";
+            string appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\SetupRENTERA.txt";
 
             string Cesta = new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath;
-            string localday1 = Path.GetDirectoryName(Cesta) + "\\Resources\\SetupRENTERA.txt";
-            string pr = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-            string localday = "none";
+            string resourcesPath = Path.GetDirectoryName(Cesta) + "\\Resources\\SetupRENTERA.txt";
+            string programFilesPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+            string settingsPath = "none";
 
 
-            if (localday1.Contains(pr))
+            if (resourcesPath.Contains(programFilesPath))
             {
-                localday = pathday;
+                settingsPath = appDataPath;
             }
             else
             {
-                localday = localday1;
+                settingsPath = resourcesPath;
             }
 
             List<string> SetupFile = new List<string>();
 
             try
             {
-                SetupFile = File.ReadAllLines(localday).ToList();
+                SetupFile = File.ReadAllLines(settingsPath).ToList();
                 FilterParameterPublic = SetupFile[3];
 
                 if (FilterParameterPublic == "Please Select parameter !!!")
@@ -955,9 +955,9 @@ namespace myModule
                     }
                     foreach (var str in RebarAssignment(doc, Parameter))
                     {                        
-                        ChceckBoxItem.Add(str);
+                        CheckBoxItem.Add(str);
                     }
-                    if (ChceckBoxItem.Count() == 0)
+                    if (CheckBoxItem.Count() == 0)
                     {
                         System.Windows.Forms.MessageBox.Show("The Template is already set !!!");
                         return;
