@@ -56,15 +56,15 @@ namespace myModule
             LogName = app.Username;
 
 
-            ElementCategoryFilter VIFilter1 = new ElementCategoryFilter(BuiltInCategory.OST_Viewports);
-            var VI = new FilteredElementCollector(doc, doc.ActiveView.Id).
-                WherePasses(VIFilter1).ToElements() as List<Element>;
-            ElementCategoryFilter VIFilter = new ElementCategoryFilter(BuiltInCategory.OST_Views);
-            var VI1 = new FilteredElementCollector(doc).
-            WherePasses(VIFilter).ToElements() as List<Element>;
-            ElementCategoryFilter VPSfilter = new ElementCategoryFilter(BuiltInCategory.OST_Sheets);
-            var VI2 = new FilteredElementCollector(doc).
-            WherePasses(VPSfilter).ToElements() as List<Element>;
+            ElementCategoryFilter viewportFilter = new ElementCategoryFilter(BuiltInCategory.OST_Viewports);
+            var viewports = new FilteredElementCollector(doc, doc.ActiveView.Id).
+                WherePasses(viewportFilter).ToElements() as List<Element>;
+            ElementCategoryFilter viewFilter = new ElementCategoryFilter(BuiltInCategory.OST_Views);
+            var views = new FilteredElementCollector(doc).
+            WherePasses(viewFilter).ToElements() as List<Element>;
+            ElementCategoryFilter sheetFilter = new ElementCategoryFilter(BuiltInCategory.OST_Sheets);
+            var sheets = new FilteredElementCollector(doc).
+            WherePasses(sheetFilter).ToElements() as List<Element>;
 
 
 
@@ -104,31 +104,31 @@ namespace myModule
             DLL.Form2 f2 = new DLL.Form2();
             f2.ShowDialog();
             if (DLL.Form2.Cancel) { return; }
-            String c = DLL.Form2.SheetForm2;
-            String w = DLL.Form2.ViewForm2;
-            ElementId viD = null;
-            foreach (Element v1 in VI2)
+            String sheetNumber = DLL.Form2.SheetForm2;
+            String viewName = DLL.Form2.ViewForm2;
+            ElementId sheetId = null;
+            foreach (Element sheet in sheets)
             {
-                if (v1.LookupParameter("Sheet Number").AsString() == c)
+                if (sheet.LookupParameter("Sheet Number").AsString() == sheetNumber)
                 {
-                    viD = v1.Id;
+                    sheetId = sheet.Id;
                 }
             }
 
             try
             {
                 int i = 5;
-                foreach (Element v2 in VI1)
+                foreach (Element view in views)
                 {
 
-                    if (v2.Name.ToString().Contains(w) && v2.LookupParameter("Sheet Number").AsString() == "---")
+                    if (view.Name.ToString().Contains(viewName) && view.LookupParameter("Sheet Number").AsString() == "---")
                     {
                         i--;
                         XYZ p = new XYZ(i, -2, 0);
                         using (Transaction transNew = new Transaction(doc))
                         {
                             transNew.Start("Show Middle");
-                            Viewport.Create(doc, viD, v2.Id,
+                            Viewport.Create(doc, sheetId, view.Id,
                                 p);
                             transNew.Commit();
                         }
