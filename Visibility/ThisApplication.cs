@@ -97,23 +97,23 @@ namespace myModule
 
  
 
-            ElementCategoryFilter NativeFilter =
+            ElementCategoryFilter rebarFilter =
                 new ElementCategoryFilter(BuiltInCategory.OST_Rebar);
 
-            List<Element> allNatives =
+            List<Element> rebars =
                 new FilteredElementCollector(doc, doc.ActiveView.Id)
-                .WherePasses(NativeFilter).ToElements() as List<Element>;
+                .WherePasses(rebarFilter).ToElements() as List<Element>;
 
             using (Transaction t = new Transaction(doc))
             {
               
 
                 t.Start("Visibility");
-                int dot = 0;
-                int dotSDF = 0;
-                int solidCount3 = 0;
-                int solidCount4 = 0;
-                foreach (Element ele in allNatives)
+                int obscuredRebarCount = 0;
+                int obscuredRebarInSystemCount = 0;
+                int notSolidRebarCount = 0;
+                int notSolidRebarInSystemCount = 0;
+                foreach (Element ele in rebars)
                 {
                     if (doc.ActiveView.ViewType!= ViewType.ThreeD)
                     {
@@ -137,7 +137,7 @@ namespace myModule
                             Rebar re = ele as Rebar;
                             if (!re.IsUnobscuredInView(av as View3D))
                             {
-                                dot = dot + 1;
+                                obscuredRebarCount = obscuredRebarCount + 1;
                             }
                         }
                         catch
@@ -145,7 +145,7 @@ namespace myModule
                             RebarInSystem rit = ele as RebarInSystem;
                             if (!rit.IsUnobscuredInView(av as View3D))
                             {
-                                dotSDF = dotSDF + 1;
+                                obscuredRebarInSystemCount = obscuredRebarInSystemCount + 1;
                             }
                         }
                     }
@@ -159,7 +159,7 @@ namespace myModule
                                 Rebar re = ele as Rebar;
                                 if (!re.IsSolidInView(av as View3D))
                                 {
-                                    solidCount3 = solidCount3 + 1;
+                                    notSolidRebarCount = notSolidRebarCount + 1;
                                 }
                             }
                             catch
@@ -167,7 +167,7 @@ namespace myModule
                                 RebarInSystem rit = ele as RebarInSystem;
                                 if (!rit.IsSolidInView(av as View3D))
                                 {
-                                    solidCount4 = solidCount4 + 1;
+                                    notSolidRebarInSystemCount = notSolidRebarInSystemCount + 1;
                                 }
                             }
                         }
@@ -175,15 +175,15 @@ namespace myModule
                   
                 }
 
-                int isSolid = solidCount4 + solidCount3;
-                int isTransparent = dot+dotSDF;
+                int notSolidCount = notSolidRebarInSystemCount + notSolidRebarCount;
+                int obscuredCount = obscuredRebarCount+obscuredRebarInSystemCount;
 
                 if (Convert.ToInt32(doc.Application.VersionNumber) < 2023)
                 {
                     // REVIT Version 2022 or older
-                    if (isSolid > 0 && doc.ActiveView.ViewType == ViewType.ThreeD)
+                    if (notSolidCount > 0 && doc.ActiveView.ViewType == ViewType.ThreeD)
                     {
-                        foreach (Element ele in allNatives)
+                        foreach (Element ele in rebars)
                         {
                             try
                             {
@@ -197,9 +197,9 @@ namespace myModule
                             }
                         }
                     }
-                    else if (isSolid == 0 && doc.ActiveView.ViewType == ViewType.ThreeD)
+                    else if (notSolidCount == 0 && doc.ActiveView.ViewType == ViewType.ThreeD)
                     {
-                        foreach (Element ele in allNatives)
+                        foreach (Element ele in rebars)
                         {
                             try
                             {
@@ -214,9 +214,9 @@ namespace myModule
                         }
                     }
 
-                    if (isTransparent > 0 && doc.ActiveView.ViewType == ViewType.ThreeD)
+                    if (obscuredCount > 0 && doc.ActiveView.ViewType == ViewType.ThreeD)
                     {
-                        foreach (Element ele in allNatives)
+                        foreach (Element ele in rebars)
                         {
                             try
                             {
@@ -230,9 +230,9 @@ namespace myModule
                             }
                         }
                     }
-                    else if (isTransparent == 0 && doc.ActiveView.ViewType == ViewType.ThreeD)
+                    else if (obscuredCount == 0 && doc.ActiveView.ViewType == ViewType.ThreeD)
                     {
-                        foreach (Element ele in allNatives)
+                        foreach (Element ele in rebars)
                         {
                             try
                             {
@@ -250,9 +250,9 @@ namespace myModule
                 else
                 {
                     // REVIT Version 2023 or newer
-                    if (isTransparent > 0 && doc.ActiveView.ViewType == ViewType.ThreeD)
+                    if (obscuredCount > 0 && doc.ActiveView.ViewType == ViewType.ThreeD)
                     {
-                        foreach (Element ele in allNatives)
+                        foreach (Element ele in rebars)
                         {
                             try
                             {
@@ -266,9 +266,9 @@ namespace myModule
                             }
                         }
                     }
-                    else if (isTransparent == 0 && doc.ActiveView.ViewType == ViewType.ThreeD)
+                    else if (obscuredCount == 0 && doc.ActiveView.ViewType == ViewType.ThreeD)
                     {
-                        foreach (Element ele in allNatives)
+                        foreach (Element ele in rebars)
                         {
                             try
                             {
