@@ -388,7 +388,7 @@ namespace myModule
                             if (tagPositions.Count > 1)
                             {
                                 tagPositions.RemoveAt(tagPositions.Count - 1);
-                                XYZ newPosition = new XYZ(0, 0, 0);
+                                XYZ newPosition = XYZ.Zero;
                                 foreach (XYZ position in tagPositions)
                                 {
                                     if (position.DistanceTo(headPosition) * 304.8 < 225)
@@ -795,7 +795,7 @@ namespace myModule
                 if (normvectoraverage.Z < 0)
                     normvectoraverage = normvectoraverage.Negate();
 
-                XYZ normvector = new XYZ(0, 0, 1);
+                XYZ normvector = XYZ.BasisZ;
 
                 double _angle = 0;
                 _angle = Math.Round(normvector.AngleTo(normvectoraverage) * 57.2957795);
@@ -824,7 +824,7 @@ namespace myModule
 
                 if (normvectoraverage.Z < 0)
                     normvectoraverage = normvectoraverage.Negate();
-                XYZ normvector = new XYZ(0, 0, 1);
+                XYZ normvector = XYZ.BasisZ;
 
                 double _angle = 0;
                 _angle = Math.Round(normvector.AngleTo(normvectoraverage) * 57.2957795);
@@ -851,7 +851,7 @@ namespace myModule
             {
                 if (normvectoraverage.Z < 0)
                     normvectoraverage = normvectoraverage.Negate();
-                XYZ normvector = new XYZ(0, 0, 1);
+                XYZ normvector = XYZ.BasisZ;
 
                 double _angle = 0;
                 _angle = Math.Round(normvector.AngleTo(normvectoraverage) * 57.2957795);
@@ -878,7 +878,7 @@ namespace myModule
             {
                 if (normvectoraverage.Z < 0)
                     normvectoraverage = normvectoraverage.Negate();
-                XYZ normvector = new XYZ(0, 0, 1);
+                XYZ normvector = XYZ.BasisZ;
 
                 double _angle = 0;
                 _angle = Math.Round(normvector.AngleTo(normvectoraverage) * 57.2957795);
@@ -906,7 +906,7 @@ namespace myModule
                 if (normvectoraverage.Y < 0)
                     normvectoraverage = normvectoraverage.Negate();
 #region Vector
-                XYZ normvector = new XYZ(0, 1, 0);
+                XYZ normvector = XYZ.BasisY;
                 double _angle = 0;
                 double angle = 0;
                 if (V.view.LookupParameter("Orientation").AsValueString() == "True North")
@@ -1002,7 +1002,7 @@ namespace myModule
                 if (normvectoraverage.Z < 0)
                     normvectoraverage = normvectoraverage.Negate();
 
-                XYZ normvector = new XYZ(0, 0, 1);
+                XYZ normvector = XYZ.BasisZ;
 
                 double _angle = 0;
                 _angle = Math.Round(normvector.AngleTo(normvectoraverage) * 57.2957795);
