@@ -290,7 +290,7 @@ namespace myModule
                     XYZ dimensionDirection = direction.CrossProduct(V.view.ViewDirection);
                     List<ElementId> rebarIds = new List<ElementId>();
                     rebarIds.Add(rebar.Id);
-                    bool hasLeader = Checkiforitdimension(rebar);
+                    bool hasLeader = TagHasLeader(rebar);
                     MultiReferenceAnnotationType annotationType = Annotype(rebar, ref V);
                     List<XYZ> endPoints = GetEndRebars(rebar, ref V);
                     MultiReferenceAnnotationOptions options = new MultiReferenceAnnotationOptions(annotationType);
@@ -740,7 +740,7 @@ namespace myModule
             return CurList3.First();
         }
 
-        internal static bool Checkiforitdimension(Element Rebar)
+        internal static bool TagHasLeader(Element Rebar)
         {
             int quantity = Rebar.LookupParameter("Quantity").AsInteger();
             if (4 > quantity)
